@@ -1,0 +1,5 @@
+namespace SolteBex.Models;
+
+public class LinkCategory
+{
+}

@@ -1,0 +1,5 @@
+namespace SolteBex.Views;
+
+public class LinksView : Avalonia.Controls.UserControl
+{
+}
