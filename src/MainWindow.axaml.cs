@@ -29,6 +29,7 @@ using SolteBex.Controls;
 using SolteBex.Models;
 using SolteBex.Services;
 using SolteBex.Views;
+using ShutdownMode = SolteBex.Models.ShutdownMode;
 
 namespace SolteBex
 {

@@ -110,7 +110,7 @@ public static class SiteIcons
             {
                 // Dots become hyphens, so sso.ant.design looks for sso-ant-design.png in the
                 // bundled siteicons folder.
-                var uri = new Uri("avares://FenvanexClock/Assets/siteicons/" + slug + ".png");
+                var uri = new Uri("avares://AldaRix/Assets/siteicons/" + slug + ".png");
                 if (!AssetLoader.Exists(uri))
                 {
                     continue;
