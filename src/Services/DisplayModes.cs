@@ -2,8 +2,8 @@
  * Describes a display mode as an immutable value with equality over all four fields, and filters
  * raw mode lists down to one entry per resolution for choosing from. Normalize drops modes that
  * fail IsUsable, keeps the fastest refresh rate seen for each width and height pair, and sorts
- * what remains. Find then looks a resolution up in such a list. FullLabel leaves out the refresh
- * part when Frequency is zero or below.
+ * what remains. Find then looks a resolution up in such a list, and CanApply says whether it is
+ * there. FullLabel leaves out the refresh part when Frequency is zero or below.
  */
 namespace SolteBex.Services;
 
@@ -79,4 +79,8 @@ public static class DisplayModes
 
         return null;
     }
+
+    /// <summary>True when the resolution is one of <paramref name="modes"/>; depth and rate are not compared.</summary>
+    public static bool CanApply(IEnumerable<DisplayMode> modes, int width, int height) =>
+        Find(modes, width, height) is not null;
 }

@@ -2,9 +2,9 @@
  * Maps ScreenRotation values to and from DEVMODE orientation numbers and labels, works out the
  * screen size after a turn, and tracks a rotation waiting for the user to confirm it.
  * RotationGuard holds that state. Begin records the rotations before and after a change and starts
- * the wait from a given time. ShouldRevert and Remaining are then asked with the current time, and
- * Confirm or Clear ends the wait. Every timestamp is supplied by the caller, so the class never
- * reads the clock itself.
+ * the wait from a given time. IsPending tells whether a wait is open; ShouldRevert and Remaining are
+ * then asked with the current time, and Confirm or Clear ends the wait. Every timestamp is supplied
+ * by the caller, so the class never reads the clock itself.
  */
 namespace SolteBex.Services;
 
@@ -92,6 +92,9 @@ public sealed class RotationGuard
 
     /// <summary>Rotation that was applied last.</summary>
     public ScreenRotation Applied { get; private set; }
+
+    /// <summary>True between Begin and Confirm or Clear.</summary>
+    public bool IsPending => _pendingSince is not null;
 
     /// <summary>Starts (or restarts) the confirmation window for <paramref name="applied"/>.</summary>
     public void Begin(ScreenRotation previous, ScreenRotation applied, DateTime now)
