@@ -31,6 +31,13 @@ public static class AppInfo
 
     public const string VersionsUrl = "https://clock-updates.example/versions.json";
 
+    /// <summary>
+    /// The manifest address the update checks use: the ALDARIX_UPDATE_URL environment variable
+    /// when set (e.g. a local server), otherwise VersionsUrl.
+    /// </summary>
+    public static string UpdateManifestUrl =>
+        Environment.GetEnvironmentVariable("ALDARIX_UPDATE_URL") is { Length: > 0 } url ? url : VersionsUrl;
+
     /// <summary>Name of the logo file.</summary>
     public const string LogoFileName = "logo.png";
 

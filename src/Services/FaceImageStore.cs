@@ -17,4 +17,4 @@ public sealed record FaceEntry(string Id, string File, string Name, bool Light, 
 }
 
 /// <summary>Outcome of importing a clock face image.</summary>
-public sealed record FaceImportResult(string File, bool Copied, string? Problem);
+public sealed record FaceImportResult(string? File, bool Copied, string? Problem = null);

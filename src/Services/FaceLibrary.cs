@@ -82,7 +82,7 @@ public static class FaceLibrary
                 // property is absent.
                 list.Add(new FaceEntry(FaceEntry.IdFor(file), file,
                     item.TryGetProperty("name", out var name) ? name.GetString() ?? file : file,
-                    !item.TryGetProperty("light", out var light) || light.GetBoolean()));
+                    !item.TryGetProperty("light", out var light) || light.GetBoolean(), true));
             }
         }
         catch (Exception ex)
