@@ -100,7 +100,7 @@ public class ShutdownService
     /// <summary>
     /// Saves a snapshot array of the current list rather than the live collection.
     /// </summary>
-    public void Save() => StorageService.Save(FileName, [.. Schedules]);
+    public void Save() => StorageService.Save<ShutdownSchedule[]>(FileName, [.. Schedules]);
 
     /// <summary>
     /// Recomputes a schedule's next fire time when it has none (fresh) or it has already passed.

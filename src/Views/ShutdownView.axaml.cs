@@ -20,6 +20,7 @@ using Avalonia.Platform.Storage;
 using Avalonia.VisualTree;
 using SolteBex.Models;
 using SolteBex.Services;
+using ShutdownMode = SolteBex.Models.ShutdownMode;
 
 namespace SolteBex.Views;
 
