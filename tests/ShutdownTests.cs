@@ -11,6 +11,7 @@ using SolteBex.Models;
 using SolteBex.Services;
 using SolteBex.Views;
 using Xunit;
+using ShutdownMode = SolteBex.Models.ShutdownMode;
 
 namespace SolteBex.Tests;
 
