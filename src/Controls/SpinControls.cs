@@ -268,6 +268,55 @@ public class TimeSpinner : UserControl
     /// </summary>
     private int _maxHour = 24;
 
+    public TimeSpinner()
+    {
+        // One left-to-right entry for "h:mm" with the ص/م button beside it, between the hour and
+        // minute steppers.
+        _entry = new TextBox
+        {
+            FontSize = 32,
+            FontWeight = FontWeight.Bold,
+            Width = 130,
+            Height = 50,
+            MaxLength = 6,
+            Padding = new Thickness(0),
+            Background = Brushes.Transparent,
+            BorderThickness = new Thickness(0),
+            TextAlignment = TextAlignment.Center,
+            HorizontalContentAlignment = HorizontalAlignment.Center,
+            VerticalContentAlignment = VerticalAlignment.Center,
+            FlowDirection = FlowDirection.LeftToRight,
+            MinHeight = 0
+        };
+        _entry.AddHandler(TextInputEvent, OnTextInput, Avalonia.Interactivity.RoutingStrategies.Tunnel);
+        _entry.KeyDown += OnEntryKeyDown;
+        _entry.LostFocus += (_, _) => CommitTypedText();
+        _suffixBtn = new Button { Content = "ص", FontSize = 16, VerticalAlignment = VerticalAlignment.Center };
+        _suffixBtn.Click += (_, _) => ToggleSuffix();
+        _hourLabel = new TextBlock { Text = "ساعة", FontSize = 12, HorizontalAlignment = HorizontalAlignment.Center };
+        _minuteLabel = new TextBlock { Text = "دقيقة", FontSize = 12, HorizontalAlignment = HorizontalAlignment.Center };
+        _hourLabel.Classes.Add("muted");
+        _minuteLabel.Classes.Add("muted");
+
+        var readout = new Border { Height = 52, VerticalAlignment = VerticalAlignment.Center };
+        readout.Classes.Add("timeDisplay");
+        readout.Child = new StackPanel { Orientation = Orientation.Horizontal, FlowDirection = FlowDirection.LeftToRight, Children = { _entry, _suffixBtn } };
+
+        Content = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Spacing = 10,
+            FlowDirection = FlowDirection.LeftToRight,
+            Children =
+            {
+                BuildGroup(_hourLabel, Up(() => StepHour(1), "ساعة أكثر"), Down(() => StepHour(-1), "ساعة أقل")),
+                readout,
+                BuildGroup(_minuteLabel, Up(() => StepMinute(1), "دقيقة أكثر"), Down(() => StepMinute(-1), "دقيقة أقل")),
+            }
+        };
+        Render();
+    }
+
     /// <summary>Raised when the value changes through buttons, keys, typing, or the Hour/Minute setters.</summary>
     public event EventHandler? ValueChanged;
 
