@@ -1,6 +1,7 @@
 /*
  * Clock tab and settings: what the settings window changes is kept across a restart, a dragged
- * clock keeps its place, a broken accent or theme is repaired on load, and defaults restore.
+ * clock keeps its place, a broken accent or theme is repaired on load, and defaults restore; an
+ * imported face is copied under a free name, and a missing or unsupported file is refused.
  */
 using Avalonia.Headless.XUnit;
 using SolteBex.Models;
@@ -40,5 +41,22 @@ public class SettingsTests
         var defaults = AppSettings.CreateDefault();
         SettingsService.Save(defaults);
         App.SaveAndApply(defaults);
+    }
+
+    [AvaloniaFact]
+    public void Face_import_copies_under_a_free_name_and_refuses_bad_files()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var picture = Path.Combine(dir, "sun.png");
+        File.WriteAllBytes(picture, [1, 2, 3]);
+        Assert.Equal(("sun.png", true), (FaceLibrary.Import(picture).File, FaceLibrary.Import(picture).Copied));
+
+        File.WriteAllBytes(picture, [4, 5]);
+        Assert.Equal("sun (2).png", FaceLibrary.Import(picture).File);
+
+        var text = Path.Combine(dir, "notes.txt");
+        File.WriteAllText(text, "x");
+        Assert.Equal("صيغة الصورة غير مدعومة. استخدم PNG أو JPG أو BMP.", FaceLibrary.Import(text).Problem);
+        Assert.Equal("الصورة غير موجودة.", FaceLibrary.Import(Path.Combine(dir, "gone.png")).Problem);
     }
 }
