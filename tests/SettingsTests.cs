@@ -1,7 +1,8 @@
 /*
  * Clock tab and settings: what the settings window changes is kept across a restart, a dragged
  * clock keeps its place, a broken accent or theme is repaired on load, and defaults restore; an
- * imported face is copied under a free name, and a missing or unsupported file is refused.
+ * imported face reuses a file with the same bytes, else is copied under a free name, and a
+ * missing or unsupported file is refused.
  */
 using Avalonia.Headless.XUnit;
 using SolteBex.Models;
@@ -49,7 +50,9 @@ public class SettingsTests
         var dir = Directory.CreateTempSubdirectory().FullName;
         var picture = Path.Combine(dir, "sun.png");
         File.WriteAllBytes(picture, [1, 2, 3]);
-        Assert.Equal(("sun.png", true), (FaceLibrary.Import(picture).File, FaceLibrary.Import(picture).Copied));
+        var first = FaceLibrary.Import(picture);
+        Assert.Equal(("sun.png", true), (first.File, first.Copied));
+        Assert.Equal("sun.png", FaceLibrary.Import(picture).File);
 
         File.WriteAllBytes(picture, [4, 5]);
         Assert.Equal("sun (2).png", FaceLibrary.Import(picture).File);
