@@ -51,10 +51,15 @@ public class AlarmsTests
         service.Tick(At(3, 8, 30));
         Assert.Same(once, Assert.Single(fired));
         Assert.False(once.Enabled);
-        service.StopRinging(once, At(3, 8, 31));
+        // A snoozed once-only alarm rings again at its snooze time; stopping it then ends it.
+        service.Snooze(once, At(3, 8, 30));
+        service.Tick(At(3, 8, 35));
+        Assert.Equal([once, once], fired);
+        service.StopRinging(once, At(3, 8, 36));
+        Assert.Equal((false, null), (once.Enabled, once.NextFireAt));
 
         service.Tick(At(3, 9, 0).AddSeconds(30));
-        Assert.Equal([once, everyN, interval], fired);
+        Assert.Equal([once, once, everyN, interval], fired);
         Assert.Equal(At(6, 9, 0), everyN.NextFireAt);
         Assert.Equal(At(3, 11, 0), interval.NextFireAt);
 

@@ -124,8 +124,9 @@ public class AlarmService
         alarm.IsRinging = false;
         alarm.SnoozeUntil = AlarmScheduler.SnoozeUntil(alarm, now);
         // The snooze time replaces NextFireAt, so Tick fires the alarm again through the same due
-        // check.
+        // check; a once or dated alarm that Tick switched off on firing is switched back on for it.
         alarm.NextFireAt = alarm.SnoozeUntil;
+        alarm.Enabled = true;
         alarm.Refresh();
         Save();
         Changed?.Invoke();
