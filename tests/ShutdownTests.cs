@@ -61,6 +61,12 @@ public class ShutdownTests
         service.Tick(new DateTime(2025, 3, 4, 21, 0, 0));
         Assert.Same(daily, fired[1]);
         Assert.Equal(new DateTime(2025, 3, 5, 21, 0, 0), daily.NextFireAt);
+
+        // Missed for three days: it fires once and its next time lies after now, at 21:00.
+        service.Tick(new DateTime(2025, 3, 8, 9, 0, 0));
+        service.Tick(new DateTime(2025, 3, 8, 9, 0, 1));
+        Assert.Equal(2, fired.Count(s => s == daily));
+        Assert.Equal(new DateTime(2025, 3, 8, 21, 0, 0), daily.NextFireAt);
         window.Close();
 
         var reloaded = ShutdownService.Load();

@@ -374,6 +374,8 @@ public class ShutdownService
         Execute(schedule);
 
         var next = ShutdownScheduler.NextAfterFire(schedule, firedAt);
+        // A schedule missed for several days fires once, then moves on past now at its time of day.
+        while (next is { } due && due <= now) next = ShutdownScheduler.NextAfterFire(schedule, due);
         schedule.NextFireAt = next;
         schedule.LastWarnedMinutes = ShutdownWarnings.NothingYet;
         schedule.WarnedFor = null;
