@@ -274,9 +274,9 @@ public class TimeSpinner : UserControl
         // minute steppers.
         _entry = new TextBox
         {
-            FontSize = 32,
+            FontSize = 20,
             FontWeight = FontWeight.Bold,
-            Width = 130,
+            Width = 54,
             Height = 50,
             MaxLength = 6,
             Padding = new Thickness(0),
@@ -286,12 +286,13 @@ public class TimeSpinner : UserControl
             HorizontalContentAlignment = HorizontalAlignment.Center,
             VerticalContentAlignment = VerticalAlignment.Center,
             FlowDirection = FlowDirection.LeftToRight,
+            MinWidth = 0,
             MinHeight = 0
         };
         _entry.AddHandler(TextInputEvent, OnTextInput, Avalonia.Interactivity.RoutingStrategies.Tunnel);
         _entry.KeyDown += OnEntryKeyDown;
         _entry.LostFocus += (_, _) => CommitTypedText();
-        _suffixBtn = new Button { Content = "ص", FontSize = 16, VerticalAlignment = VerticalAlignment.Center };
+        _suffixBtn = new Button { Content = "ص", FontSize = 14, Padding = new Thickness(4, 2), VerticalAlignment = VerticalAlignment.Center };
         _suffixBtn.Click += (_, _) => ToggleSuffix();
         _hourLabel = new TextBlock { Text = "ساعة", FontSize = 12, HorizontalAlignment = HorizontalAlignment.Center };
         _minuteLabel = new TextBlock { Text = "دقيقة", FontSize = 12, HorizontalAlignment = HorizontalAlignment.Center };
@@ -305,7 +306,7 @@ public class TimeSpinner : UserControl
         Content = new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            Spacing = 10,
+            Spacing = 2,
             FlowDirection = FlowDirection.LeftToRight,
             Children =
             {
@@ -494,8 +495,9 @@ public class TimeSpinner : UserControl
         var button = new Button
         {
             Content = glyph,
-            Width = 42,
+            Width = 26,
             Height = 30,
+            Padding = new Thickness(0),
             FontSize = 14
         };
         button.Classes.Add("spinBtn");
