@@ -261,7 +261,8 @@ namespace SolteBex
         /// </summary>
         private void OnClosing(object sender, WindowClosingEventArgs e)
         {
-            if (_closingForReal) return;
+            // Geometry is saved here, while the platform window still reports its position.
+            if (_closingForReal) { SaveWindowGeometry(); return; }
             e.Cancel = true;
             MinimizeToTray();
             ShowTrayNoticeOnce();
@@ -367,6 +368,8 @@ namespace SolteBex
 
         private void OnOpened(object sender, EventArgs e)
         {
+            // Opened is raised again at each restore from the tray; start-up runs only once.
+            Opened -= OnOpened;
             // Geometry comes first so ApplyUiScale uses the restored width. The immediate Tick
             // replaces the 00:00:00 placeholder before the first timer interval passes.
             RestoreWindowGeometry();
@@ -390,12 +393,11 @@ namespace SolteBex
         }
 
         /// <summary>
-        /// Runs only after a real close, because OnClosing cancels every other close. It saves
-        /// geometry, then stops timers, the download, sound and the session hook.
+        /// Runs only after a real close, because OnClosing cancels every other close (and saves
+        /// geometry before a real one). It stops timers, the download, sound and the session hook.
         /// </summary>
         private void OnClosed(object sender, EventArgs e)
         {
-            SaveWindowGeometry();
             _timer?.Stop();
             _updateTimer?.Stop();
             _updateCts?.Cancel();
@@ -660,6 +662,9 @@ namespace SolteBex
             // touch controls. Values run 0–1 to match the bar's Maximum; 0.374 shows as 37%.
             var progress = new Progress<double>(value =>
             {
+                // A report that arrives after the download ended (the buttons are enabled again)
+                // would hide the final message.
+                if (UpdateInstallBtn.IsEnabled) return;
                 UpdateProgress.Value = value;
                 UpdateStatus.Text = $"جارٍ التنزيل... {value * 100:F0}%";
             });

@@ -1,10 +1,14 @@
 /*
  * Clock tab and settings: what the settings window changes is kept across a restart, a dragged
- * clock keeps its place, a broken accent or theme is repaired on load, and defaults restore; an
+ * clock keeps its place, a broken accent or theme is repaired on load, and defaults restore; the
+ * main window keeps its size through the tray and its size and place across a restart; an
  * imported face reuses a file with the same bytes, else is copied under a free name, and a
  * missing or unsupported file is refused.
  */
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using SolteBex.Models;
 using SolteBex.Services;
 using Xunit;
@@ -42,6 +46,28 @@ public class SettingsTests
         var defaults = AppSettings.CreateDefault();
         SettingsService.Save(defaults);
         App.SaveAndApply(defaults);
+    }
+
+    [AvaloniaFact]
+    public void Window_keeps_its_size_through_the_tray_and_its_size_and_place_across_a_restart()
+    {
+        var window = new MainWindow();
+        var tray = TrayIcon.GetIcons(Application.Current!)![0].Menu!.Items;
+        window.Show();
+        window.Width = 1000;
+        window.Height = 700;
+        window.Position = new PixelPoint(120, 80);
+        Dispatcher.UIThread.RunJobs();
+        window.Close(); // hides to the tray
+        ((INativeMenuItemExporterEventsImplBridge)tray[0]).RaiseClicked();
+        Assert.Equal((true, 1000.0), (window.IsVisible, window.Width));
+        ((INativeMenuItemExporterEventsImplBridge)tray[1]).RaiseClicked();
+
+        var again = new MainWindow();
+        var againTray = TrayIcon.GetIcons(Application.Current!)![0].Menu!.Items;
+        again.Show();
+        Assert.Equal((1000.0, 700.0, new PixelPoint(120, 80)), (again.Width, again.Height, again.Position));
+        ((INativeMenuItemExporterEventsImplBridge)againTray[1]).RaiseClicked();
     }
 
     [AvaloniaFact]
