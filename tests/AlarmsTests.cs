@@ -97,9 +97,17 @@ public class AlarmsTests
             (a.Hour, a.Minute, a.Repeat, a.Repeat == AlarmRepeat.EveryNDays ? a.EveryNDays : 0, a.Note, a.Date, a.SoundId, a.SnoozeMinutes, a.Enabled);
         Assert.Equal(alarms.Select(Fields), result.NewAlarms.Select(Fields));
 
-        // Importing the same file again over the list adds nothing.
+        // Importing the same file again over the list adds nothing, a dated alarm whatever its
+        // repeat, which the dated label doesn't carry.
+        alarms[3].Repeat = AlarmRepeat.Once;
         var again = AlarmXlsx.Import(path, alarms);
         Assert.Equal((0, 4), (again.Added, again.Duplicates));
+
+        // A file without the header row keeps a first row that repeats every N days.
+        var headerless = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+        XlsxService.Write(headerless, "s", ["14:00", "كل عدد أيام", "3"], [], [10, 10, 10]);
+        var row = Assert.Single(AlarmXlsx.Import(headerless, []).NewAlarms);
+        Assert.Equal((14, AlarmRepeat.EveryNDays, 3), (row.Hour, row.Repeat, row.EveryNDays));
     }
 
     [AvaloniaFact]
@@ -114,11 +122,11 @@ public class AlarmsTests
             new object?[] { "07:00", "مرة واحدة", 0, "", "", "", 5, "نعم", "ليس تاريخًا" },
             good,
         ], [10, 10, 10, 10, 10, 10, 10, 10, 10]);
-        // The good rows hold their time as Excel does when a user types 6:30 into a cell.
+        // The good rows hold 06:00 as Excel keeps a typed time: as a time, and as its day fraction.
         using (var book = new XLWorkbook(path))
         {
-            book.Worksheet(1).Cell(3, 1).Value = new TimeSpan(6, 30, 0);
-            book.Worksheet(1).Cell(5, 1).Value = new TimeSpan(6, 30, 0);
+            book.Worksheet(1).Cell(3, 1).Value = new TimeSpan(6, 0, 0);
+            book.Worksheet(1).Cell(5, 1).Value = 0.25;
             book.Save();
         }
 
@@ -127,7 +135,7 @@ public class AlarmsTests
         Assert.StartsWith("صف 2:", result.Problems[0]);
         Assert.StartsWith("صف 4:", result.Problems[1]);
         var alarm = result.NewAlarms[0];
-        Assert.Equal((6, 30, "bell", false), (alarm.Hour, alarm.Minute, alarm.SoundId, alarm.Enabled));
+        Assert.Equal((6, 0, "bell", false), (alarm.Hour, alarm.Minute, alarm.SoundId, alarm.Enabled));
 
         var notXlsx = Path.GetTempFileName();
         File.WriteAllText(notXlsx, "not a workbook");

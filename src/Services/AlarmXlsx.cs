@@ -208,6 +208,13 @@ public static class AlarmXlsx
 
     private static bool LooksLikeHeader(List<string> row)
     {
+        // A first cell that reads as a time is data in the fixed headerless order, even when a
+        // later cell, such as the every-N-days repeat label, starts with a header word.
+        if (row.Count > 0 && TryParseTime(row[0], out _, out _))
+        {
+            return false;
+        }
+
         foreach (var cell in row)
         {
             if (string.IsNullOrWhiteSpace(cell))
@@ -397,10 +404,10 @@ public static class AlarmXlsx
 
         text = text.Trim();
 
-        // A separator needs text before it. E.g. '6.30' gives 06:30. '0.75' splits into 0 and 75,
-        // fails the minute range, and falls through to the fraction branch, which gives 18:00.
+        // A separator needs text before it. E.g. '6.30' gives 06:30. A number starting '0.' is a
+        // day fraction from a time cell and goes to the fraction branch: '0.25' gives 06:00.
         var colon = text.IndexOfAny(new[] { ':', '٫', '.' });
-        if (colon > 0)
+        if (colon > 0 && !text.StartsWith("0.", StringComparison.Ordinal))
         {
             var h = text[..colon];
             var m = text[(colon + 1)..];
@@ -439,9 +446,11 @@ public static class AlarmXlsx
     private static string Key(AlarmItem alarm)
     {
         // The days count enters the key only for every-N alarms, and the note is trimmed, so notes
-        // that differ only in outer spaces collide.
-        var interval = alarm.Repeat == AlarmRepeat.EveryNDays ? alarm.EveryNDays : 0;
+        // that differ only in outer spaces collide. A set date wins over Repeat and the export
+        // writes the dated label instead, so a dated alarm's key leaves the repeat out.
+        var interval = alarm.Repeat == AlarmRepeat.EveryNDays && !alarm.IsDated ? alarm.EveryNDays : 0;
+        var repeat = alarm.IsDated ? -1 : (int)alarm.Repeat;
         var date = alarm.Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "";
-        return $"{alarm.Hour:00}:{alarm.Minute:00}|{(int)alarm.Repeat}|{interval}|{(alarm.Note ?? "").Trim()}|{date}";
+        return $"{alarm.Hour:00}:{alarm.Minute:00}|{repeat}|{interval}|{(alarm.Note ?? "").Trim()}|{date}";
     }
 }
