@@ -5,8 +5,10 @@
  */
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using SolteBex.Controls;
 using SolteBex.Models;
 using SolteBex.Services;
 using SolteBex.Views;
@@ -44,9 +46,21 @@ public class ShutdownTests
         Assert.Equal(new DateTime(2025, 3, 10, 18, 0, 0), dated.NextFireAt);
 
         // The list shows the live countdown without being rebuilt.
-        var window = new Window { Content = new ShutdownView(service), Width = 1200, Height = 700 };
+        var view = new ShutdownView(service);
+        var window = new Window { Content = view, Width = 1200, Height = 700 };
         window.Show();
         Dispatcher.UIThread.RunJobs();
+
+        // An edit the service refuses (selected days, none picked) leaves the live schedule as it was.
+        view.FindControl<ListBox>("SchedulesList")!.SelectedItem = daily;
+        view.FindControl<ComboBox>("RepeatCombo")!.SelectedIndex = (int)ShutdownRepeat.SelectedDays;
+        view.FindControl<Button>("SaveBtn")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.Equal(ShutdownRepeat.Daily, daily.Repeat);
+        // Raising a spinner's bounds above its maximum, minimum first, keeps the value in them.
+        var hours = view.FindControl<NumberSpinner>("HoursField")!;
+        hours.Minimum = 1000;
+        hours.Maximum = 1200;
+        Assert.Equal(1000, hours.Value);
         service.Tick(now.AddMinutes(61));
         service.Tick(now.AddMinutes(61).AddSeconds(1));
         Dispatcher.UIThread.RunJobs();

@@ -118,9 +118,10 @@ public class NumberSpinner : UserControl
     public int Minimum
     {
         get => _minimum;
-        // Negative minimums are raised to 0. Reassigning Value clamps the current value into the
-        // new bounds and raises ValueChanged if it moves.
-        set { _minimum = System.Math.Max(0, value); Value = _value; }
+        // Negative minimums are raised to 0, and a minimum above the maximum raises the maximum
+        // with it. Reassigning Value clamps the current value into the new bounds and raises
+        // ValueChanged if it moves.
+        set { _minimum = System.Math.Max(0, value); _maximum = System.Math.Max(_maximum, _minimum); Value = _value; }
     }
 
     public int Maximum

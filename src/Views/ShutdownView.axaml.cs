@@ -437,6 +437,18 @@ public partial class ShutdownView : UserControl
         // Decided before ApplyEditor; a new object goes to Add, while an existing one is changed
         // in place and goes to Update.
         bool isNew = _editing == null;
+        // An edit is first checked on a scratch copy, so values the service would refuse never
+        // reach the live schedule.
+        if (!isNew)
+        {
+            var trial = new ShutdownSchedule();
+            ApplyEditor(trial);
+            if (ShutdownService.Validate(trial) is { } problem)
+            {
+                HintText.Text = problem;
+                return;
+            }
+        }
         var schedule = _editing ?? new ShutdownSchedule();
         ApplyEditor(schedule);
         bool ok;
@@ -473,8 +485,9 @@ public partial class ShutdownView : UserControl
         // The schedule stays in the list; the checkbox is unchecked to show that it is stopped.
         _service.Cancel(_editing);
         EnabledBox.IsChecked = false;
-        HintText.Text = "تم إيقاف الجدولة: لن يتم الإغلاق ولن تظهر تحذيراته.";
+        // Written after RefreshList, whose reselection reloads the editor and its hint.
         RefreshList();
+        HintText.Text = "تم إيقاف الجدولة: لن يتم الإغلاق ولن تظهر تحذيراته.";
     }
 
     /// <summary>Asks for a save location and writes every schedule as an Excel workbook.</summary>
@@ -526,10 +539,15 @@ public partial class ShutdownView : UserControl
             return;
         }
         var now = DateTime.Now;
-        // Each imported schedule goes through Add with the same time; the message from each Add is
-        // discarded.
-        foreach (var schedule in result.NewSchedules)
-            _service.Add(schedule, now, out _);
+        // Each imported schedule goes through Add with the same time; one that Add refuses leaves
+        // the added count and is reported with the invalid rows, with its reason.
+        foreach (var schedule in result.NewSchedules.ToList())
+        {
+            if (_service.Add(schedule, now, out var refused)) continue;
+            result.NewSchedules.Remove(schedule);
+            result.Invalid++;
+            result.Problems.Add(refused);
+        }
         string summary = result.Summary();
         // Per-row problems are joined with an Arabic semicolon and added after the summary.
         if (result.Problems.Count > 0)
