@@ -293,6 +293,8 @@ namespace SolteBex
                 return;
             }
             ShowInTaskbar = false;
+            // Taken before minimizing, for the geometry saved when the program exits from the tray.
+            if (WindowState != WindowState.Minimized) _settings.WindowMaximized = WindowState == WindowState.Maximized;
             WindowState = WindowState.Minimized;
             Hide();
             AppRuntime.Log($"minimized to tray (visible={IsVisible}, state={WindowState})");
@@ -528,10 +530,11 @@ namespace SolteBex
         {
             try
             {
-                // The maximized flag is always saved. Size and position are saved only in the
-                // normal state, so minimized, maximized or full-screen bounds never overwrite the
-                // restore geometry.
-                _settings.WindowMaximized = WindowState == WindowState.Maximized;
+                // The maximized flag is saved unless minimized, when it keeps the state taken as
+                // the window went to the tray. Size and position are saved only in the normal
+                // state, so minimized, maximized or full-screen bounds never overwrite the restore
+                // geometry.
+                if (WindowState != WindowState.Minimized) _settings.WindowMaximized = WindowState == WindowState.Maximized;
                 if (WindowState == WindowState.Normal)
                 {
                     _settings.WindowWidth = Bounds.Width;
@@ -647,7 +650,10 @@ namespace SolteBex
                 UpdateStatus.Text = "رابط التحديث غير صالح في ملف التحديثات.";
                 return;
             }
-            // Any earlier download is cancelled before a new token source replaces it.
+            // The banner buttons stay disabled while a download runs, so an install asked for from
+            // the updates or about tab meanwhile leaves that download alone.
+            if (!UpdateInstallBtn.IsEnabled) return;
+            // Any earlier token source is cancelled before a new one replaces it.
             _updateCts?.Cancel();
             _updateCts = new CancellationTokenSource();
             // Both buttons stay disabled for the whole download, so a second click cannot start

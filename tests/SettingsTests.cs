@@ -67,7 +67,16 @@ public class SettingsTests
         var againTray = TrayIcon.GetIcons(Application.Current!)![0].Menu!.Items;
         again.Show();
         Assert.Equal((1000.0, 700.0, new PixelPoint(120, 80)), (again.Width, again.Height, again.Position));
+        // Maximized, hidden to the tray, then exited from there: it starts maximized.
+        again.WindowState = WindowState.Maximized;
+        again.Close();
         ((INativeMenuItemExporterEventsImplBridge)againTray[1]).RaiseClicked();
+
+        var third = new MainWindow();
+        var thirdTray = TrayIcon.GetIcons(Application.Current!)![0].Menu!.Items;
+        third.Show();
+        Assert.Equal(WindowState.Maximized, third.WindowState);
+        ((INativeMenuItemExporterEventsImplBridge)thirdTray[1]).RaiseClicked();
     }
 
     [AvaloniaFact]

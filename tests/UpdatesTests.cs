@@ -10,8 +10,10 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using SolteBex.Services;
+using SolteBex.Views;
 using Xunit;
 
 namespace SolteBex.Tests;
@@ -36,8 +38,11 @@ public class UpdatesTests
             {
                 var context = await server.GetContextAsync();
                 // An installer larger than a file buffer, as a real one is, so the last progress
-                // report is still queued when the download returns.
-                var body = Encoding.UTF8.GetBytes(context.Request.Url!.AbsolutePath.EndsWith(".json") ? manifest : new string('x', 65536));
+                // report is still queued when the download returns; sent after a pause, so a
+                // download is still running when a second install is asked for.
+                var isManifest = context.Request.Url!.AbsolutePath.EndsWith(".json");
+                if (!isManifest) await Task.Delay(500);
+                var body = Encoding.UTF8.GetBytes(isManifest ? manifest : new string('x', 65536));
                 context.Response.ContentLength64 = body.Length;
                 await context.Response.OutputStream.WriteAsync(body);
                 context.Response.Close();
@@ -62,6 +67,9 @@ public class UpdatesTests
         var install = window.FindControl<Button>("UpdateInstallBtn")!;
         for (var i = 0; i < 500 && !banner.IsVisible; i++) await Task.Delay(20);
         install.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        // An install asked for from the updates tab meanwhile leaves the running download alone.
+        var updatesTab = window.GetLogicalDescendants().OfType<UpdatesView>().Single();
+        updatesTab.FindControl<Button>("InstallBtn")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         for (var i = 0; i < 500 && !install.IsEnabled; i++) await Task.Delay(20);
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(message, window.FindControl<TextBlock>("UpdateStatus")!.Text);
