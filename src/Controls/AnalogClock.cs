@@ -204,9 +204,9 @@ namespace SolteBex.Controls
             // The 10-pixel margin leaves room for the soft shadow. For example, a 200×150 control
             // gives centre (100, 75) and radius 65.
             var radius = Math.Min(w, h) / 2 - 10;
-            // A radius below 12 would make the inner face radii of the bezelled styles shrink to
-            // zero or below.
-            if (radius < 12) return;
+            // A radius below 22 would make the inner face radii of the bezelled styles shrink below
+            // zero: the classic face sits 20 px inside the rim and its bevel 2 px further in.
+            if (radius < 22) return;
             _handOutline = DefaultHandOutline;
 
             // Both conditions are required. An "img:" id without a loaded bitmap falls through to

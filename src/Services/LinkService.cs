@@ -77,8 +77,8 @@ public static class LinkService
                         continue;
                     }
 
-                    if (!l.Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
-                        !l.Url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                    if (!l.Url.Trim().StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
+                        !l.Url.Trim().StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }
@@ -199,8 +199,8 @@ public static class LinkService
                         continue;
                     }
 
-                    if (!l.Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
-                        !l.Url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                    if (!l.Url.Trim().StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
+                        !l.Url.Trim().StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }

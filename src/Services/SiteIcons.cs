@@ -144,17 +144,17 @@ public static class SiteIcons
 
         // Downloaded icons are looked up for the exact host only, with no parent fallback.
         var path = Path.Combine(CacheFolder, Slug(host) + ".png");
-        // The file check runs before the cache lookup, so deleting the file also hides the
-        // in-memory bitmap.
-        if (!File.Exists(path))
-        {
-            return null;
-        }
-
+        // The cache lookup runs before the file check, so a fetched icon whose save failed is
+        // still found in memory.
         var key = "file:" + path;
         if (Cache.TryGetValue(key, out var cached))
         {
             return cached;
+        }
+
+        if (!File.Exists(path))
+        {
+            return null;
         }
 
         try
@@ -186,8 +186,8 @@ public static class SiteIcons
             return null;
         }
 
-        // Only a file already on disk prevents a request. A failed attempt leaves nothing behind,
-        // so a later call tries again.
+        // An icon already on disk or fetched before prevents a request. A failed attempt leaves
+        // nothing behind, so a later call tries again.
         var already = Cached(url);
         if (already is not null)
         {

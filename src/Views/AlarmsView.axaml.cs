@@ -236,6 +236,8 @@ public partial class AlarmsView : UserControl
         // A new alarm starts at the current hour and minute.
         TimeBox.SetValue(DateTime.Now.Hour, DateTime.Now.Minute);
         RepeatCombo.SelectedIndex = 1; // الافتراضي: يوميًا
+        // A new alarm is not dated, whatever the alarm shown before it was.
+        DatedBox.IsChecked = false;
         EveryDaysBox.Value = defaultEveryDays;
         SoundCombo.SelectedIndex = 0;
         _pickedSoundFile = "";

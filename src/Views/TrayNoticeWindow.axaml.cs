@@ -29,9 +29,9 @@ public partial class TrayNoticeWindow : Window
             if (screen != null)
             {
                 var wa = screen.WorkingArea;
-                // Width is scaled to pixels (380 at 1.25 scaling gives 475, so x = right − 475 −
-                // 24); height falls back to 150 while Bounds is still empty.
-                Position = new Avalonia.PixelPoint(wa.Right - (int)(Width * screen.Scaling) - 24, wa.Bottom - (int)(Bounds.Height > 0 ? Bounds.Height : 150) - 24);
+                // Width and height are scaled to pixels (380 at 1.25 scaling gives 475, so x =
+                // right − 475 − 24); height falls back to 150 while Bounds is still empty.
+                Position = new Avalonia.PixelPoint(wa.Right - (int)(Width * screen.Scaling) - 24, wa.Bottom - (int)((Bounds.Height > 0 ? Bounds.Height : 150) * screen.Scaling) - 24);
             }
         }
         catch { }
