@@ -34,7 +34,7 @@ public class App : Application
     }
 
     /// <summary>
-    /// Save + apply changement de paramètres.
+    /// Save + apply a change of settings.
     /// </summary>
     public static void SaveAndApply(Models.AppSettings settings)
     {

@@ -126,28 +126,28 @@ namespace SolteBex.Controls
             set { _accent = value; InvalidateVisual(); }
         }
 
-        /// <summary>פנים בהירים — הצבעים מותאמים לרקע בהיר.</summary>
+        /// <summary>Light face: the colours are matched to a light background.</summary>
         public bool IsLightFace
         {
             get => _isLightFace;
             set { _isLightFace = value; InvalidateVisual(); }
         }
 
-        /// <summary>תמונת הפנים של השעון.</summary>
+        /// <summary>The clock's face picture.</summary>
         public IImage? FaceImage
         {
             get => _faceImage;
             set { _faceImage = value; InvalidateVisual(); }
         }
 
-        /// <summary>האם תמונת הפנים בהירה (לבחירת צבעי החוגות שלה).</summary>
+        /// <summary>Whether the face picture is light (to choose the colours of its hands).</summary>
         public bool FaceImageLight
         {
             get => _faceImageLight;
             set { _faceImageLight = value; InvalidateVisual(); }
         }
 
-        /// <summary>טעינת פנים לפי מזהה — למזהה "img:" נטענת גם התמונה.</summary>
+        /// <summary>Loads a face by id; for an "img:" id the picture is loaded too.</summary>
         public void LoadFace(string faceId)
         {
             // The id is stored first. RenderDial needs both the "img:" prefix and a non-null
@@ -183,7 +183,7 @@ namespace SolteBex.Controls
 
         public override void Render(DrawingContext context)
         {
-            // בכיוון מימין לשמאל השעון משוקף אופקית: x' = W - x.
+            // Right to left, the clock is mirrored horizontally: x' = W - x.
             if (FlowDirection == FlowDirection.RightToLeft && Bounds.Width > 0)
             {
                 // The matrix maps (x, y) to (Bounds.Width - x, y). The whole dial, including the
@@ -228,7 +228,7 @@ namespace SolteBex.Controls
 
         private void RenderImageFace(DrawingContext context, Point center, double radius)
         {
-            // צל רך ותמונת הפנים; צבע החוגות מנוגד לבהירות התמונה (פנים בהירים → חוגות כהות).
+            // Soft shadow and the face picture; the hands contrast with the picture (light face → dark hands).
             if (_faceImage == null) return;
             // The shadow is drawn first so that the picture covers its inner part.
             SoftShadow(context, center, radius, 8);
@@ -381,11 +381,11 @@ namespace SolteBex.Controls
                 // per step from 26, so ten steps range from alpha 26 to 8. Stacked translucent
                 // fills make the shadow darkest near the dial.
                 var r = radius + 2 + i * 1.6;
-                var clarity = (byte)Math.Max(0, 26 - i * 2);
+                var alpha = (byte)Math.Max(0, 26 - i * 2);
                 // Alpha would reach zero only at step 13, so this exit matters only when steps
                 // exceeds 13.
-                if (clarity == 0) break;
-                var shadow = new SolidColorBrush(Color.FromArgb(clarity, 0, 0, 0));
+                if (alpha == 0) break;
+                var shadow = new SolidColorBrush(Color.FromArgb(alpha, 0, 0, 0));
                 context.DrawEllipse(shadow, null, new Point(center.X, center.Y + 7), r, r);
             }
         }
@@ -449,7 +449,7 @@ namespace SolteBex.Controls
 
             // center cap
             var capRadius = faceRadius * (classicCap ? 0.062 : 0.050);
-            // צל לכובע המרכזי.
+            // Shadow of the center cap.
             context.DrawEllipse(new SolidColorBrush(Color.Parse("#66000000")), null,
                 new Point(center.X + 1.5, center.Y + 2.5), capRadius, capRadius);
             // The classic cap uses the gold gradient with a rim. Other faces fill the cap with the

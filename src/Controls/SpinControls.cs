@@ -537,9 +537,9 @@ public class TimeSpinner : UserControl
             int display = _hour % 12;
             if (display == 0) display = 12;
             _suffixBtn.Content = _hour < 12 ? "ص" : "م";
-            string three = $"{display}:{_minute:00}";
+            string twelveHourText = $"{display}:{_minute:00}";
             // The text is replaced only when it differs from the expected string.
-            if (_entry.Text != three) _entry.Text = three;
+            if (_entry.Text != twelveHourText) _entry.Text = twelveHourText;
             return;
         }
         // All other cases, including hours past 23, use TimeEntry.Format.
