@@ -509,9 +509,9 @@ namespace SolteBex
                     // The saved position is clamped so a strip of the window stays on the working
                     // area. The left and top edges may sit up to 40 and 20 units outside it, and
                     // at least 200 units of width and 120 of height remain inside.
-                    double clampedX = Math.Clamp(x, wa.X - 40, wa.Right - 200);
-                    double clampedY = Math.Clamp(y, wa.Y - 20, wa.Bottom - 120);
-                    Position = new PixelPoint((int)clampedX, (int)clampedY);
+                    int clampedX = Math.Clamp(x, wa.X - 40, wa.Right - 200);
+                    int clampedY = Math.Clamp(y, wa.Y - 20, wa.Bottom - 120);
+                    Position = new PixelPoint(clampedX, clampedY);
                 }
                 // Maximize is applied last, so the size and position set above become the
                 // normal-state bounds beneath it.

@@ -186,8 +186,7 @@ public static class AlarmXlsx
                 continue;
             }
 
-            var key = Key(alarm);
-            if (!seen.Add(key))
+            if (!seen.Add(Key(alarm)))
             {
                 result.Duplicates++;
                 continue;

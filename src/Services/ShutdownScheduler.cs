@@ -44,7 +44,7 @@ public static class ShutdownScheduler
             // Only the year, month and day of the picked date are used; the time of day comes from
             // the schedule.
             var onTime = new DateTime(picked.Year, picked.Month, picked.Day, hh, mm, 0, now.Kind);
-            return onTime > now ? onTime : (DateTime?)null;
+            return onTime > now ? onTime : null;
         }
 
         var hour = Math.Clamp(schedule.Hour, 0, 23);

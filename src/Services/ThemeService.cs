@@ -66,10 +66,9 @@ public static class ThemeService
         // and AccentSoftColor keys carry an identical tint.
         Set("AccentSoftBrush", IsLight(settings.Theme) ? Darken(accent, 0.18) : Lighten(accent, 0.45));
 
-        var accentColor = accent;
         var panelBase = Color.Parse(palette.Panel);
-        SetColor("AccentColor", accentColor);
-        SetColor("AccentSoftColor", IsLight(settings.Theme) ? Darken(accentColor, 0.18) : Lighten(accentColor, 0.45));
+        SetColor("AccentColor", accent);
+        SetColor("AccentSoftColor", IsLight(settings.Theme) ? Darken(accent, 0.18) : Lighten(accent, 0.45));
         // PanelTopColor is the panel base moved 5% toward black on the light palette and 8% toward
         // white otherwise, while PanelBottomColor keeps the base itself.
         SetColor("PanelTopColor", IsLight(settings.Theme) ? Darken(panelBase, 0.05) : Lighten(panelBase, 0.08));

@@ -48,9 +48,9 @@ public partial class AlarmsView : UserControl
         IntervalUnit.SelectedIndex = 0;
         SoundCombo.ItemsSource = SoundService.Builtins.Select(b => b.Name).ToList();
         // The combo index is cast to and from AlarmRepeat in LoadIntoEditor and SaveCurrent, so
-        // the four entries must stay in the enum's order. Indexes 2 and 3 are also tested directly
-        // to show the every-N-days and interval panels.
-        RepeatCombo.SelectedIndex = 1;
+        // the four entries must stay in the enum's order. The EveryNDays and Interval indexes are
+        // also tested directly to show the every-N-days and interval panels.
+        RepeatCombo.SelectedIndex = (int)AlarmRepeat.Daily;
         DatedBox.IsChecked = false;
         AlarmDatePicker.SelectedDate = DateTime.Today;
         // The change handlers are not attached yet, so the panels are synced by hand here.
@@ -147,8 +147,8 @@ public partial class AlarmsView : UserControl
         // A checked date overrides the repeat choice. For example, with combo index 3 and the date
         // checked, interval is false and the interval panel stays hidden.
         bool dated = DatedBox.IsChecked == true;
-        bool interval = !dated && RepeatCombo.SelectedIndex == 3;
-        bool everyNDaysShown = !dated && RepeatCombo.SelectedIndex == 2;
+        bool interval = !dated && RepeatCombo.SelectedIndex == (int)AlarmRepeat.Interval;
+        bool everyNDaysShown = !dated && RepeatCombo.SelectedIndex == (int)AlarmRepeat.EveryNDays;
         EveryNDaysPanel.IsVisible = everyNDaysShown;
         IntervalPanel.IsVisible = interval;
         RepeatBlock.IsVisible = !dated;
@@ -235,7 +235,7 @@ public partial class AlarmsView : UserControl
         EditorTitle.Text = "تنبيه جديد";
         // A new alarm starts at the current hour and minute.
         TimeBox.SetValue(DateTime.Now.Hour, DateTime.Now.Minute);
-        RepeatCombo.SelectedIndex = 1; // الافتراضي: يوميًا
+        RepeatCombo.SelectedIndex = (int)AlarmRepeat.Daily; // الافتراضي: يوميًا
         // A new alarm is not dated, whatever the alarm shown before it was.
         DatedBox.IsChecked = false;
         EveryDaysBox.Value = defaultEveryDays;

@@ -87,14 +87,14 @@ public partial class ClockView : UserControl
         ApplyClockSize();
 
         var analogSize = SizeOf(ClockFace);
-        // The same 6 is passed to ClampTopLeft during drags, so resting and dragged positions use
+        // The same margin is passed to ClampTopLeft during drags, so resting and dragged positions use
         // one bound.
-        var (ax, ay) = ClockLayout.Place(_settings.ClockAnalogX, _settings.ClockAnalogY, stage.Width, stage.Height, analogSize.Width, analogSize.Height, 6);
+        var (ax, ay) = ClockLayout.Place(_settings.ClockAnalogX, _settings.ClockAnalogY, stage.Width, stage.Height, analogSize.Width, analogSize.Height, ClockLayout.Margin);
         Canvas.SetLeft(ClockFace, ax);
         Canvas.SetTop(ClockFace, ay);
 
         var digitalSize = SizeOf(DigitalHost);
-        var (dx, dy) = ClockLayout.Place(_settings.ClockDigitalX, _settings.ClockDigitalY, stage.Width, stage.Height, digitalSize.Width, digitalSize.Height, 6);
+        var (dx, dy) = ClockLayout.Place(_settings.ClockDigitalX, _settings.ClockDigitalY, stage.Width, stage.Height, digitalSize.Width, digitalSize.Height, ClockLayout.Margin);
         Canvas.SetLeft(DigitalHost, dx);
         Canvas.SetTop(DigitalHost, dy);
     }
@@ -140,7 +140,7 @@ public partial class ClockView : UserControl
             _startLeft + (pos.X - _dragStart.X),
             _startTop + (pos.Y - _dragStart.Y),
             StageCanvas.Bounds.Width, StageCanvas.Bounds.Height,
-            size.Width, size.Height, 6);
+            size.Width, size.Height, ClockLayout.Margin);
         Canvas.SetLeft(_dragTarget, clampedL);
         Canvas.SetTop(_dragTarget, clampedT);
         e.Handled = true;

@@ -286,8 +286,7 @@ namespace SolteBex.Views
         private static Control LoadThumb(string id)
         {
             var bitmap = FaceLibrary.LoadBitmap(id, ThumbSize);
-            var image = new Image { Source = bitmap, Width = 62, Height = 62, Stretch = Stretch.Uniform };
-            return image;
+            return new Image { Source = bitmap, Width = 62, Height = 62, Stretch = Stretch.Uniform };
         }
 
         /// <summary>The built-in faces are drawn in code, so their thumbnail is drawn the same way.</summary>

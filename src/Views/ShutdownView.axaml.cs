@@ -390,7 +390,7 @@ public partial class ShutdownView : UserControl
         // Date schedules hide the repeat options, matching the date label's note that they run
         // once on that day.
         RepeatBlock.IsVisible = !isDate;
-        DaysPanel.IsVisible = !isDate && RepeatCombo.SelectedIndex == 2;
+        DaysPanel.IsVisible = !isDate && RepeatCombo.SelectedIndex == (int)ShutdownRepeat.SelectedDays;
         UpdateShutdownDateHint();
     }
 
